@@ -29,6 +29,21 @@ internal partial class Module1 {
 //////////////////////////
 // CDotNetParameter
 
+  public static unsafe CDotNetParameter* Parameter_Ctor(CDotNetParameter* t, System.Reflection.ParameterInfo value) {
+    ParameterRootSet(ParameterRootInit((ax*)((byte*)t + 4)), value);
+    *(int*)((byte*)t + 8) = 0;
+    *(int*)((byte*)t + 12) = 0;
+    *(int*)((byte*)t + 16) = 0;
+    return t;
+  }
+
+  public static unsafe void aan(CDotNetParameter* t) {
+    ParameterRootFree((ax*)((byte*)t + 4));
+    CTString_Dtor((CTString*)((byte*)t + 8));
+    CTString_Dtor((CTString*)((byte*)t + 12));
+    CTString_Dtor((CTString*)((byte*)t + 16));
+  }
+
   public static unsafe void ParameterDelete(CDotNetParameter* t) {
     if (t != null) ParameterDestroy(t, 0x00000001);
   }
@@ -46,14 +61,14 @@ internal partial class Module1 {
   public static unsafe sbyte* ParameterGetName(CDotNetParameter* t) {
     // The name is converted only while the cached string at offset 8 reports empty, so the
     // reflection lookup and ANSI marshalling run once per object and later calls reuse the cache.
-    if (agc((CTString*)((byte*)t + 8)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 8)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       // StringToHGlobalAnsi converts to the system ANSI code page, so characters outside it do not
       // survive the round trip.
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(ParameterRootGet((ax*)((byte*)t + 4)).Name);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 8), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 8), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       // The global buffer is freed right after bvi builds the cached string from it, so the cache
       // must hold its own copy and not the pointer.
@@ -62,39 +77,39 @@ internal partial class Module1 {
     }
     // The returned pointer belongs to the cached string inside t and stays valid only while t is
     // alive and the cache is unchanged.
-    return afz((CTString*)((byte*)t + 8));
+    return CTString_GetSTR((CTString*)((byte*)t + 8));
   }
 
   public static unsafe sbyte* ParameterGetTypeName(CDotNetParameter* t) {
     // Offsets 8, 12 and 16 hold separate caches for name, type name and full type name; each is
     // filled on first request only.
-    if (agc((CTString*)((byte*)t + 12)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 12)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(ParameterRootGet((ax*)((byte*)t + 4)).ParameterType.Name);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 12), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 12), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne
     }
-    return afz((CTString*)((byte*)t + 12));
+    return CTString_GetSTR((CTString*)((byte*)t + 12));
   }
 
   public static unsafe sbyte* ParameterGetTypeFullName(CDotNetParameter* t) {
-    if (agc((CTString*)((byte*)t + 16)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 16)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       // FullName is null for generic parameters and some open generic types, and
       // StringToHGlobalAnsi yields a zero pointer for null.
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(ParameterRootGet((ax*)((byte*)t + 4)).ParameterType.FullName);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 16), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 16), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne
     }
-    return afz((CTString*)((byte*)t + 16));
+    return CTString_GetSTR((CTString*)((byte*)t + 16));
   }
 
 //////////////////////////
@@ -137,6 +152,21 @@ internal partial class Module1 {
 //////////////////////////
 // CDotNetProperty
 
+  public static unsafe CDotNetProperty* Property_Ctor(CDotNetProperty* t, System.Reflection.PropertyInfo value) {
+    PropertyRootSet(PropertyRootInit((ay*)((byte*)t + 4)), value);
+    *(int*)((byte*)t + 8) = 0;
+    *(int*)((byte*)t + 12) = 0;
+    *(int*)((byte*)t + 16) = 0;
+    return t;
+  }
+
+  public static unsafe void aaz(CDotNetProperty* t) {
+    PropertyRootFree((ay*)((byte*)t + 4));
+    CTString_Dtor((CTString*)((byte*)t + 8));
+    CTString_Dtor((CTString*)((byte*)t + 12));
+    CTString_Dtor((CTString*)((byte*)t + 16));
+  }
+
   public static unsafe void PropertyDelete(CDotNetProperty* t) {
     if (t != null) PropertyDestroy(t, 0x00000001);
   }
@@ -150,45 +180,45 @@ internal partial class Module1 {
   public static unsafe sbyte* PropertyGetName(CDotNetProperty* t) {
     // Same lazy cache pattern as the parameter names: each string is built once, the first time
     // its cache is empty.
-    if (agc((CTString*)((byte*)t + 8)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 8)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(PropertyRootGet((ay*)((byte*)t + 4)).Name);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 8), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 8), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne
     }
-    return afz((CTString*)((byte*)t + 8));
+    return CTString_GetSTR((CTString*)((byte*)t + 8));
   }
 
   public static unsafe sbyte* PropertyGetTypeName(CDotNetProperty* t) {
-    if (agc((CTString*)((byte*)t + 12)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 12)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(PropertyRootGet((ay*)((byte*)t + 4)).PropertyType.Name);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 12), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 12), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne
     }
-    return afz((CTString*)((byte*)t + 12));
+    return CTString_GetSTR((CTString*)((byte*)t + 12));
   }
 
   public static unsafe sbyte* PropertyGetTypeFullName(CDotNetProperty* t) {
-    if (agc((CTString*)((byte*)t + 16)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 16)) != 0) {
       IntPtr iResult;
       sbyte* pszResult;
       iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(PropertyRootGet((ay*)((byte*)t + 4)).PropertyType.FullName);
       pszResult = (sbyte*)iResult.ToPointer();
-      bvi((CTString*)((byte*)t + 16), pszResult); // construction CTString
+      CTString_Set((CTString*)((byte*)t + 16), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne
     }
-    return afz((CTString*)((byte*)t + 16));
+    return CTString_GetSTR((CTString*)((byte*)t + 16));
   }
 
   public static unsafe int PropertyCanRead(CDotNetProperty* t) {
@@ -238,6 +268,22 @@ internal partial class Module1 {
 //////////////////////////
 // CDotNetType
 
+  public static unsafe CDotNetType* Type_Ctor(CDotNetType* t, System.Type value) {
+    __ctor((al*)((byte*)t + 4), value);
+    MethodArrayRootInit((ba*)((byte*)t + 8), null);
+    *(int*)((byte*)t + 12) = 0;
+    *(int*)((byte*)t + 16) = 0;
+    *(int*)((byte*)t + 20) = 0;
+    return t;
+  }
+
+  public static unsafe void abr(CDotNetType* t) {
+    __dtor((al*)((byte*)t + 4));
+    MethodArrayRootFree((ba*)((byte*)t + 8));
+    CTString_Dtor((CTString*)((byte*)t + 12));
+    CTString_Dtor((CTString*)((byte*)t + 16));
+  }
+
   public static unsafe void TypeDelete(CDotNetType* t) {
     if (t != null) TypeDestroy(t, 0x00000001);
   }
@@ -272,10 +318,10 @@ internal partial class Module1 {
   }
 
   public static unsafe sbyte* TypeGetName(CDotNetType* t) {
-    if (agc((CTString*)((byte*)t + 12)) != 0) {
+    if (CTString_IsEmpty((CTString*)((byte*)t + 12)) != 0) {
       SetString((CTString*)((byte*)t + 12), TypeRootGet((al*)((byte*)t + 4)).Name);
     }
-    return afz((CTString*)((byte*)t + 12));
+    return CTString_GetSTR((CTString*)((byte*)t + 12));
   }
 
   public static unsafe sbyte* TypeGetNamespace(CDotNetType* t) {
@@ -330,12 +376,56 @@ internal partial class Module1 {
     return iResult;
   }
 
+  public static unsafe System.Int32 acf(CDotNetType* t, System.Object gcrObj, System.Int32 nNumeroMethode, CSLevel *pclPile, System.Int32 nNbParamPile, System.Int32 bValeurRetour, STOperationDotNet *pstOperation) {
+    System.Reflection.MethodInfo gcrMethod = TypeGetMethods(t)[nNumeroMethode];
+    IntPtr iResult;
+    System.Int32 nResult;
+    iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(gcrMethod.Name);
+    nResult = PluginCScharp_RunMethodByReflexion(TypeGetName(t), (sbyte*)iResult.ToPointer(), null, gcrMethod, gcrObj, pclPile, nNbParamPile, bValeurRetour, pstOperation);
+    System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
+    return nResult;
+  }
+
   public static unsafe System.Reflection.MethodInfo FindMethod(CDotNetType* t, System.Object gcrObj, STMethodeDotNet *pstMethode, STOperationDotNet *pstOperation) {
     System.Reflection.MethodInfo iResult = null;
 
     iResult = aci(t, gcrObj, pstMethode, pstOperation);
     // The second lookup, acj, runs only when aci finds nothing.
     return (iResult != null) ? iResult : acj(t, gcrObj, pstMethode, pstOperation);
+  }
+
+  /// <summary>
+  /// The method of the name in pstMethode whose parameter types are exactly those of the values on
+  /// the stack (an instance counts as its object's type); null when there is none.
+  /// </summary>
+  public static unsafe System.Reflection.MethodInfo aci(CDotNetType* t, System.Object gcrObj, STMethodeDotNet *pstMethode, STOperationDotNet *pstOperation) {
+    System.Int32 nIndice, nNbVar = *(int*)((byte*)pstMethode + 4);
+    CSLevel* pclPile = (CSLevel*)*(int*)((byte*)pstMethode + 8);
+    System.Type[] gcTabTypes = new System.Type[nNbVar];
+    Object gcValeurTmp = null;
+
+    for (nIndice = 0; nIndice < nNbVar; nIndice++) {
+      gcValeurTmp = GetValueFromStack((CSLevel*)((byte*)pclPile - (nNbVar - nIndice) * 24), null, pstOperation);
+      gcTabTypes[nIndice] = (gcValeurTmp == null) ? null : gcValeurTmp.GetType();
+    }
+    foreach (System.Reflection.MethodInfo gcrMethod in TypeGetMethods(t)) {
+      System.Reflection.ParameterInfo[] gcTabParam = gcrMethod.GetParameters();
+      if (gcrMethod.Name != PtrToString((sbyte*)*(int*)pstMethode) || gcTabParam.Length != nNbVar) continue;
+      for (nIndice = 0; nIndice < nNbVar && gcTabParam[nIndice].ParameterType == gcTabTypes[nIndice]; nIndice++) ;
+      if (nIndice == nNbVar) return gcrMethod;
+    }
+    return null;
+  }
+
+  /// <summary>
+  /// The first method of the name in pstMethode, case ignored, with as many parameters as values.
+  /// </summary>
+  public static unsafe System.Reflection.MethodInfo acj(CDotNetType* t, System.Object gcrObj, STMethodeDotNet *pstMethode, STOperationDotNet *pstOperation) {
+    foreach (System.Reflection.MethodInfo gcrMethod in TypeGetMethods(t)) {
+      if (string.Equals(gcrMethod.Name, PtrToString((sbyte*)*(int*)pstMethode), StringComparison.OrdinalIgnoreCase)
+          && gcrMethod.GetParameters().Length == *(int*)((byte*)pstMethode + 4)) return gcrMethod;
+    }
+    return null;
   }
 
   public static unsafe System.Object CreateInstance(CDotNetType* t, System.Int32 nNumeroConstructeur, CSLevel *pclPile, System.Int32 nNbParamPile, STOperationDotNet *pstOperation) {
@@ -430,7 +520,7 @@ internal partial class Module1 {
     iValeur = gcrField.GetValue(gcrObj); // lecture de la valeur
 
 // Valeur à écrire sur la pile dans le bon type
-    wTypeBase = aed(iValeur, *(int*)((byte*)pstOperation + 4), *(int*)((byte*)pstOperation + 8), pclPile, (int*)((byte*)pclPile + 20));
+    wTypeBase = aed(iValeur, (IVMExterne*)*(int*)((byte*)pstOperation + 4), (CXError*)*(int*)((byte*)pstOperation + 8), pclPile, (int*)((byte*)pclPile + 20));
     aii((CTypeCommun*)((byte*)pclPile + 12), wTypeBase);
     return 1;
   }
@@ -453,7 +543,7 @@ internal partial class Module1 {
     iValeur = gcrProperty.GetValue(gcrObj, null); // lecture de la valeur
 
 // Valeur à écrire sur la pile dans le bon type
-    wTypeBase = aed(iValeur, *(int*)((byte*)pstOperation + 4), *(int*)((byte*)pstOperation + 8), pclPile, (int*)((byte*)pclPile + 20));
+    wTypeBase = aed(iValeur, (IVMExterne*)*(int*)((byte*)pstOperation + 4), (CXError*)*(int*)((byte*)pstOperation + 8), pclPile, (int*)((byte*)pclPile + 20));
     aii((CTypeCommun*)((byte*)pclPile + 12), wTypeBase);
 
     return 1;
@@ -546,6 +636,14 @@ internal partial class Module1 {
    if (aij(pclPile) == 0xFE00)
      return acx(*(int*)pclPile, pgcTypeVoulu, pstOperation);
     else return acy(pclPile, pgcTypeVoulu, pstOperation);
+  }
+
+  public static unsafe System.Object acx(System.Int32 pInstance, System.Type pgcTypeVoulu, STOperationDotNet *pstOperation) {
+    return Instance_GetObj((CDotNetInstance*)pInstance);
+  }
+
+  public static unsafe System.Object acy(CSLevel *pclPile, System.Type pgcTypeVoulu, STOperationDotNet *pstOperation) {
+    return aee(aij(pclPile), pgcTypeVoulu, pclPile, (IVMExterne*)*(int*)((byte*)pstOperation + 4), (CXError*)*(int*)((byte*)pstOperation + 8));
   }
 
 //////////////////////////
@@ -693,7 +791,7 @@ internal partial class Module1 {
     sbyte* pszResult;
     iResult = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(clIn);
     pszResult = (sbyte*)iResult.ToPointer();
-    aig(clOut, pszResult); // construction CTString
+    CTString_Set(clOut, pszResult); // construction CTString
     iResult = new IntPtr(pszResult);
     System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
     // désallocation interne
@@ -730,6 +828,29 @@ internal partial class Module1 {
     return bSuivant;
   }
 
+  /// <summary>
+  /// Fills the .NET array from the VM array position by position, each element through aee.
+  /// </summary>
+  public static unsafe void aea(System.Array gcArray, CWLCommunArray* pclWLArray, IVMExterne* piVM, CXError* pclError, System.Type pgcTypeElt) {
+    System.Int32 nIndice, nDimNbr = gcArray.Rank;
+    System.Int32[] gctabDimPosNet = new System.Int32[nDimNbr];
+    System.Int32* tabDimPosWL = stackalloc System.Int32[nDimNbr];
+    System.Int32* tabDimStart = stackalloc System.Int32[nDimNbr];
+    System.Int32* tabDimStop = stackalloc System.Int32[nDimNbr];
+    CSLevel* pclElt;
+
+    if (gcArray.Length == 0) return;
+    for (nIndice = 0; nIndice < nDimNbr; nIndice++) {
+      tabDimStart[nIndice] = gctabDimPosNet[nIndice] = gcArray.GetLowerBound(nIndice);
+      tabDimStop[nIndice] = gcArray.GetUpperBound(nIndice);
+      tabDimPosWL[nIndice] = 1;
+    }
+    do {
+      pclElt = CWLCommunArray_GetElement(pclWLArray, tabDimPosWL);
+      gcArray.SetValue(aee(aij(pclElt), pgcTypeElt, pclElt, piVM, pclError), gctabDimPosNet);
+    } while (NextArrayPosition(nDimNbr, tabDimPosWL, gctabDimPosNet, tabDimStart, tabDimStop) != 0);
+  }
+
   public static unsafe System.Array WLArrayToArray(CWLCommunArray* pclWLArray, IVMExterne* piVM, CXError* pclError, System.Type pgcTypeElt) {
     System.Int32 nIndice, nDimNbr;
     System.Array gcArray = null;
@@ -752,6 +873,35 @@ internal partial class Module1 {
     gcArray = System.Array.CreateInstance(pgcTypeElt, gcTabLength);
     aea(gcArray, pclWLArray, piVM, pclError, pgcTypeElt);
     return gcArray;
+  }
+
+  /// <summary>
+  /// Sets the VM type code that carries values of gcType; a type without one is a .NET object
+  /// (0xFE00). aed writes its values with the same codes.
+  /// </summary>
+  public static unsafe void aeb(CTypeCommun* pclWLType, System.Type gcType) {
+    ushort wTypeBase = 0xFE00;
+    switch (System.Type.GetTypeCode(gcType)) {
+      case TypeCode.Boolean: wTypeBase = 1; break;
+      case TypeCode.Byte: wTypeBase = 2; break;
+      case TypeCode.UInt16: wTypeBase = 3; break;
+      case TypeCode.UInt32: wTypeBase = 4; break;
+      case TypeCode.UInt64: wTypeBase = 5; break;
+      case TypeCode.SByte: wTypeBase = 6; break;
+      case TypeCode.Int16: wTypeBase = 7; break;
+      case TypeCode.Int32: wTypeBase = 8; break;
+      case TypeCode.Int64: wTypeBase = 9; break;
+      case TypeCode.Double: wTypeBase = 10; break;
+      case TypeCode.Single: wTypeBase = 11; break;
+      case TypeCode.String: wTypeBase = 16; break;
+      case TypeCode.Char: wTypeBase = 17; break;
+      case TypeCode.DateTime: wTypeBase = 24; break;
+      default:
+        if (gcType == typeof(IntPtr)) wTypeBase = 15;
+        else if (gcType == typeof(TimeSpan)) wTypeBase = 27;
+        break;
+    }
+    aii(pclWLType, wTypeBase);
   }
 
   public static unsafe void SetTypeFromObject(CTypeCommun* pclWLType, Object pNetObject) {

@@ -397,7 +397,7 @@ internal partial class Module1
 	{
 		string dir = null;
 		// The ANSI directory text is converted to a managed string before the search.
-		dir = GetManagedString(pszDir);
+		dir = PtrToString(pszDir);
 		Finder_Find(phsThis, dir, false);
 		return 1;
 	}
@@ -481,11 +481,31 @@ internal partial class Module1
 
 	public unsafe static int Loader_Load(CDotNetLoader* phsThis, sbyte* pszFullPath)
 	{
-		return 0;
+		System.Reflection.Assembly assembly = null;
+		string text = new string(pszFullPath);
+		try
+		{
+			assembly = System.Reflection.Assembly.LoadFrom(text);
+		}
+		catch (System.Exception)
+		{
+			return 0;
+		}
+		// The assembly is named after the file it was loaded from, which Loader_FindAssembly matches.
+		CDotNetAssembly* ptr = Assembly_Ctor((CDotNetAssembly*)@new(20u), assembly, System.IO.Path.GetFileName(text));
+		Load_Add((ah*)((nint)phsThis + 4), &ptr);
+		return 1;
 	}
 
 	public unsafe static IDotNetAssembly* Loader_FindAssembly(CDotNetLoader* phsThis, sbyte* pszFileName)
 	{
+		for (int i = 0; i < Loader_GetAssemblyCount(phsThis); i++)
+		{
+			if (string.Compare(new string(Assembly_GetName(*Load_GetAssembly((ah*)((nint)phsThis + 4), i))), new string(pszFileName), System.StringComparison.OrdinalIgnoreCase) == 0)
+			{
+				return Loader_GetAssembly(phsThis, i);
+			}
+		}
 		return null;
 	}
 
@@ -709,7 +729,7 @@ internal partial class Module1
 		{
 			// Conversion and invocation sit in separate try blocks, so an error in either step is
 			// reported with the same type, method and parameter text.
-			array = DeSerialiseElementsForCall(pclPile, nNbParamPile, parameters, pstOperation);
+			array = GetParametersFromStack(pclPile, nNbParamPile, parameters, pstOperation);
 			// A null array counts as a failure only when parameters were expected. With zero stack
 			// parameters a null array is passed to Invoke, which accepts null for a parameterless
 			// method.
@@ -801,7 +821,7 @@ internal partial class Module1
 		{
 			// The module name is cached at offset 8 and copied from Module.Name only while the
 			// cache is empty.
-			CTString_CopyString((CTString*)((nint)phsThis + 8), Get_MP((aw*)((nint)phsThis + 4)).Name);
+			CTString_CopyString((CTString*)((nint)phsThis + 8), ModuleRootGet((aw*)((nint)phsThis + 4)).Name);
 		}
 		return CTString_GetSTR((CTString*)((nint)phsThis + 8));
 	}
@@ -820,5 +840,228 @@ internal partial class Module1
 		System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)intPtr;
 		gCHandle.Free();
 		*(int*)phsThis = 0;
+	}
+
+	public unsafe static IDotNetManager* gpiManager;
+
+	public unsafe static IDotNetManager* PluginCScharp_Init()
+	{
+		gpiManager = (IDotNetManager*)Manager_Ctor((CDotNetManager*)@new(8u));
+		return gpiManager;
+	}
+
+	public unsafe static CDotNetManager* Manager_Ctor(CDotNetManager* phsThis)
+	{
+		*(int*)((nint)phsThis + 4) = 0;
+		return phsThis;
+	}
+
+	public unsafe static sbyte* Manager_GetPath(IDotNetManager* phsThis)
+	{
+		if (CTString_IsEmpty((CTString*)((nint)phsThis + 4)) != 0)
+		{
+			// The global assembly cache of the running runtime is the gac folder beside the folder
+			// that holds mscorlib.
+			string text = System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(typeof(object).Assembly.Location));
+			CTString_CopyString((CTString*)((nint)phsThis + 4), System.IO.Path.Combine(text, "gac"));
+		}
+		return CTString_GetSTR((CTString*)((nint)phsThis + 4));
+	}
+
+	public unsafe static CDotNetExecution* Execution_Ctor(CDotNetExecution* phsThis)
+	{
+		*(int*)phsThis = 0;
+		*(int*)((nint)phsThis + 4) = 0;
+		return phsThis;
+	}
+
+	/// <summary>
+	/// Records a failed call in the execution's error: the type, method and parameter text with the
+	/// message of the exception that the called method itself raised.
+	/// </summary>
+	public unsafe static void Execution_StackSyntaxError(CDotNetExecution* phsThis, System.Exception ex, sbyte* pszTypeName, sbyte* pszMethodName, sbyte* pszParameters)
+	{
+		System.Exception exception = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
+		string text = string.Format("{0}.{1}({2}): {3}", PtrToString(pszTypeName), PtrToString(pszMethodName), PtrToString(pszParameters)?.TrimEnd(')'), exception.Message);
+		adq((CXError*)phsThis, new System.Exception(text, exception), 0);
+	}
+
+	public unsafe static int CompareInstances(IDotNetInstance* piObj1, IDotNetInstance* piObj2)
+	{
+		return object.Equals(Instance_GetObj((CDotNetInstance*)piObj1), Instance_GetObj((CDotNetInstance*)piObj2)) ? 1 : 0;
+	}
+
+	/// <summary>
+	/// With bValeurRetour the return value goes into the slot at pclPile; each ref or out argument
+	/// goes back into its own slot below it.
+	/// </summary>
+	public unsafe static int PluginCScharp_SerialiseReturnValue(sbyte* pszTypeName, sbyte* pszMethodName, sbyte* pszParameters, STOperationDotNet* pstOperation, CSLevel* pclPile, int nNbParamPile, int bValeurRetour, object result, object[] array, System.Reflection.ParameterInfo[] parameters)
+	{
+		IVMExterne* piVM = (IVMExterne*)(*(int*)((nint)pstOperation + 4));
+		CXError* pclError = (CXError*)(*(int*)((nint)pstOperation + 8));
+		if (bValeurRetour != 0)
+		{
+			aii((CTypeCommun*)((nint)pclPile + 12), aed(result, piVM, pclError, pclPile, (int*)((nint)pclPile + 20)));
+		}
+		for (int i = 0; i < nNbParamPile; i++)
+		{
+			if (parameters[i].ParameterType.IsByRef)
+			{
+				CSLevel* ptr = (CSLevel*)((nint)pclPile - (nNbParamPile - i) * 24);
+				aii((CTypeCommun*)((nint)ptr + 12), aed(array[i], piVM, pclError, ptr, (int*)((nint)ptr + 20)));
+			}
+		}
+		return 1;
+	}
+
+	public unsafe static CDotNetAssembly* Assembly_Ctor(CDotNetAssembly* phsThis, System.Reflection.Assembly assembly, string name)
+	{
+		Set_MP(__ctor((f*)((nint)phsThis + 4)), assembly);
+		*(int*)((nint)phsThis + 12) = 0;
+		*(int*)((nint)phsThis + 16) = 0;
+		CTString_CopyString((CTString*)((nint)phsThis + 16), name);
+		return phsThis;
+	}
+
+	public unsafe static void Assembly_Dtor(CDotNetAssembly* phsThis)
+	{
+		__dtor((f*)((nint)phsThis + 4));
+		CTString_Dtor((CTString*)((nint)phsThis + 12));
+		CTString_Dtor((CTString*)((nint)phsThis + 16));
+	}
+
+	public unsafe static CDotNetConstructor* Constructor_Ctor(CDotNetConstructor* phsThis, System.Reflection.ConstructorInfo constructor)
+	{
+		Set_MP(__ctor((j*)((nint)phsThis + 4)), constructor);
+		return phsThis;
+	}
+
+	public unsafe static void Constructor_Dtor(CDotNetConstructor* phsThis)
+	{
+		__dtor((j*)((nint)phsThis + 4));
+	}
+
+	public unsafe static CDotNetField* Field_Ctor(CDotNetField* phsThis, System.Reflection.FieldInfo field)
+	{
+		Set_MP(__ctor((r*)((nint)phsThis + 4)), field);
+		*(int*)((nint)phsThis + 8) = 0;
+		*(int*)((nint)phsThis + 12) = 0;
+		*(int*)((nint)phsThis + 16) = 0;
+		return phsThis;
+	}
+
+	public unsafe static void Field_Dtor(CDotNetField* phsThis)
+	{
+		__dtor((r*)((nint)phsThis + 4));
+		CTString_Dtor((CTString*)((nint)phsThis + 8));
+		CTString_Dtor((CTString*)((nint)phsThis + 12));
+		CTString_Dtor((CTString*)((nint)phsThis + 16));
+	}
+
+	public unsafe static CDotNetFinder* Finder_Ctor(CDotNetFinder* phsThis)
+	{
+		CTableauDeBuffer_Ctor((CTableauDeBuffer*)((nint)phsThis + 4));
+		return phsThis;
+	}
+
+	/// <summary>
+	/// Adds an AssemblyInfo for each .NET assembly file (.dll, .exe) of the folder, and with bGac of
+	/// every folder below it. Other files, and files that aren't assemblies, are skipped.
+	/// </summary>
+	public unsafe static void Finder_Find(CDotNetFinder* phsThis, string dir, bool bGac)
+	{
+		if (!System.IO.Directory.Exists(dir))
+		{
+			return;
+		}
+		foreach (string text in System.IO.Directory.GetFiles(dir, "*", bGac ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly))
+		{
+			System.Reflection.AssemblyName assemblyName = null;
+			string extension = System.IO.Path.GetExtension(text).ToLowerInvariant();
+			if (extension != ".dll" && extension != ".exe")
+			{
+				continue;
+			}
+			try
+			{
+				assemblyName = System.Reflection.AssemblyName.GetAssemblyName(text);
+			}
+			catch (System.Exception)
+			{
+				continue;
+			}
+			CDotNetFinder.CAssemblyInfo* ptr = AssemblyInfo_Ctor((CDotNetFinder.CAssemblyInfo*)@new(24u), text, assemblyName.Version);
+			Finder_Add((s*)((nint)phsThis + 4), &ptr);
+		}
+	}
+
+	public unsafe static CDotNetFinder.CAssemblyInfo* AssemblyInfo_Ctor(CDotNetFinder.CAssemblyInfo* phsThis, string path, System.Version version)
+	{
+		*(int*)phsThis = 0;
+		*(int*)((nint)phsThis + 4) = 0;
+		CTString_CopyString((CTString*)phsThis, path);
+		CTString_CopyString((CTString*)((nint)phsThis + 4), System.IO.Path.GetFileName(path));
+		*(int*)((nint)phsThis + 8) = version.Major;
+		*(int*)((nint)phsThis + 12) = version.Minor;
+		*(int*)((nint)phsThis + 16) = version.Build;
+		*(int*)((nint)phsThis + 20) = version.Revision;
+		return phsThis;
+	}
+
+	public unsafe static void AssemblyInfo_Dtor(CDotNetFinder.CAssemblyInfo* phsThis)
+	{
+		CTString_Dtor((CTString*)phsThis);
+		CTString_Dtor((CTString*)((nint)phsThis + 4));
+	}
+
+	public unsafe static CDotNetInstance* Instance_Ctor(CDotNetInstance* phsThis, object value)
+	{
+		Set_MP(__ctor((af*)((nint)phsThis + 8)), value);
+		*(int*)((nint)phsThis + 12) = 1;
+		return phsThis;
+	}
+
+	public unsafe static void Instance_Dtor(CDotNetInstance* phsThis)
+	{
+		__dtor((af*)((nint)phsThis + 8));
+	}
+
+	public unsafe static CDotNetLoader* Loader_Ctor(CDotNetLoader* phsThis)
+	{
+		CTableauDeBuffer_Ctor((CTableauDeBuffer*)((nint)phsThis + 4));
+		return phsThis;
+	}
+
+	public unsafe static CDotNetMethod* Method_Ctor(CDotNetMethod* phsThis, System.Reflection.MethodInfo method)
+	{
+		Set_OM(__ctor((au*)((nint)phsThis + 4)), method);
+		*(int*)((nint)phsThis + 8) = 0;
+		*(int*)((nint)phsThis + 12) = 0;
+		*(int*)((nint)phsThis + 16) = 0;
+		*(int*)((nint)phsThis + 20) = 0;
+		*(int*)((nint)phsThis + 24) = 0;
+		return phsThis;
+	}
+
+	public unsafe static void Method_Dtor(CDotNetMethod* phsThis)
+	{
+		__dtor((au*)((nint)phsThis + 4));
+		CTString_Dtor((CTString*)((nint)phsThis + 8));
+		CTString_Dtor((CTString*)((nint)phsThis + 12));
+		CTString_Dtor((CTString*)((nint)phsThis + 16));
+		CTString_Dtor((CTString*)((nint)phsThis + 20));
+	}
+
+	public unsafe static CDotNetModule* Module_Ctor(CDotNetModule* phsThis, System.Reflection.Module module)
+	{
+		ModuleRootSet(__ctor((aw*)((nint)phsThis + 4)), module);
+		*(int*)((nint)phsThis + 8) = 0;
+		return phsThis;
+	}
+
+	public unsafe static void Module_Dtor(CDotNetModule* phsThis)
+	{
+		__dtor((aw*)((nint)phsThis + 4));
+		CTString_Dtor((CTString*)((nint)phsThis + 8));
 	}
 }

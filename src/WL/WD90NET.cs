@@ -10,15 +10,6 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe sbyte* afz(CTString* p0);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe ushort aij(CSLevel* p0);
-
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void aod(CParamList* p0);
-
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void aoe(CSLevel* p0, ushort p1);
-
     /// <summary>
     /// Maps a runtime value-type code to the .NET type used to carry it. Codes 10 and 12 both map
     /// to double, several string-like codes map to string, and codes 24 to 26 map to DateTime. Any
@@ -100,9 +91,173 @@ internal partial class Module1
         return result;
     }
 
+    /// <summary>
+    /// Writes a .NET object into a VM value and returns its type code (from aeb): numbers in their
+    /// own size, text as a CTString, a date through DateTimeToWL, a TimeSpan as its ticks, null as
+    /// code 0 and any other object as a new CDotNetInstance.
+    /// </summary>
+    public static unsafe ushort aed(object oVal, IVMExterne* piVM, CXError* pclError, void* pValue, int* pnInfo)
+    {
+        CTypeCommun clType;
+        if (null == oVal)
+        {
+            return 0;
+        }
+        aeb(&clType, oVal.GetType());
+        ushort result = *(ushort*)&clType;
+        switch (result)
+        {
+            case 1:
+                *(int*)pValue = ((bool)oVal) ? 1 : 0;
+                break;
+            case 2:
+                *(byte*)pValue = (byte)oVal;
+                break;
+            case 3:
+                *(ushort*)pValue = (ushort)oVal;
+                break;
+            case 4:
+                *(uint*)pValue = (uint)oVal;
+                break;
+            case 5:
+                *(ulong*)pValue = (ulong)oVal;
+                break;
+            case 6:
+                *(sbyte*)pValue = (sbyte)oVal;
+                break;
+            case 7:
+                *(short*)pValue = (short)oVal;
+                break;
+            case 8:
+                *(int*)pValue = (int)oVal;
+                break;
+            case 9:
+                *(long*)pValue = (long)oVal;
+                break;
+            case 10:
+                *(double*)pValue = (double)oVal;
+                break;
+            case 11:
+                *(float*)pValue = (float)oVal;
+                break;
+            case 15:
+                *(int*)pValue = ((IntPtr)oVal).ToInt32();
+                break;
+            case 16:
+                // The slot may hold anything: the text takes it over without freeing it.
+                *(int*)pValue = 0;
+                Module1.CTString_CopyString((CTString*)pValue, (string)oVal);
+                break;
+            case 17:
+                *(char*)pValue = (char)oVal;
+                break;
+            case 24:
+                DateTime dateTime = (DateTime)oVal;
+                Module1.DateTimeToWL((CDateTime*)pValue, ref dateTime);
+                break;
+            case 27:
+                *(long*)pValue = ((TimeSpan)oVal).Ticks;
+                break;
+            default:
+                *(int*)pValue = (int)Module1.Instance_Ctor((CDotNetInstance*)Module1.@new(16u), oVal);
+                break;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Reads the VM value of type eType as an object of the wanted type (a by-ref type stands for its
+    /// element type), converting numbers and text where the types differ. Null for no value, an
+    /// unknown code or a value that can't be converted.
+    /// </summary>
+    public static unsafe object aee(ushort eType, Type pgcTypeVoulu, void* pValue, IVMExterne* piVM, CXError* pclError)
+    {
+        object result;
+        switch (eType)
+        {
+            case 1:
+                result = *(int*)pValue != 0;
+                break;
+            case 2:
+                result = *(byte*)pValue;
+                break;
+            case 3:
+                result = *(ushort*)pValue;
+                break;
+            case 4:
+                result = *(uint*)pValue;
+                break;
+            case 5:
+                result = *(ulong*)pValue;
+                break;
+            case 6:
+                result = *(sbyte*)pValue;
+                break;
+            case 7:
+                result = *(short*)pValue;
+                break;
+            case 8:
+                result = *(int*)pValue;
+                break;
+            case 9:
+                result = *(long*)pValue;
+                break;
+            case 10:
+            case 12:
+                result = *(double*)pValue;
+                break;
+            case 11:
+                result = *(float*)pValue;
+                break;
+            case 15:
+                result = new IntPtr(*(int*)pValue);
+                break;
+            case 16:
+            case 18:
+            case 19:
+            case 21:
+            case 22:
+            case 23:
+                result = Module1.PtrToString(Module1.CTString_GetSTR((CTString*)pValue));
+                break;
+            case 17:
+                result = *(char*)pValue;
+                break;
+            case 24:
+            case 25:
+            case 26:
+                result = Module1.DateTimeFromWL((CDateTime*)pValue);
+                break;
+            case 27:
+                result = new TimeSpan(*(long*)pValue);
+                break;
+            case 0xFE00:
+                result = Module1.Instance_GetObj((CDotNetInstance*)(*(int*)pValue));
+                break;
+            default:
+                return null;
+        }
+        if (null != pgcTypeVoulu && pgcTypeVoulu.IsByRef)
+        {
+            pgcTypeVoulu = pgcTypeVoulu.GetElementType();
+        }
+        if (null == result || null == pgcTypeVoulu || pgcTypeVoulu.IsInstanceOfType(result))
+        {
+            return result;
+        }
+        try
+        {
+            return Convert.ChangeType(result, pgcTypeVoulu, System.Globalization.CultureInfo.InvariantCulture);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
     public static unsafe sbyte* aef(CDotNetStream* t)
     {
-        sbyte* result = Module1.afz((CTString*)((byte*)t + 16));
+        sbyte* result = Module1.CTString_GetSTR((CTString*)((byte*)t + 16));
         return result;
     }
 
@@ -184,6 +339,14 @@ internal partial class Module1
         return result;
     }
 
+    public static unsafe CDotNetStream* Stream_Ctor(CDotNetStream* t, Stream gcStream, string sName)
+    {
+        aes(aeq((bs*)((byte*)t + 12)), gcStream);
+        *(int*)((byte*)t + 16) = 0;
+        Module1.CTString_CopyString((CTString*)((byte*)t + 16), sName);
+        return t;
+    }
+
     public static unsafe bs* aeq(bs* t)
     {
         // Allocates an empty normal handle and stores it as a 32-bit value in the first int of bs.
@@ -228,6 +391,53 @@ internal partial class Module1
         GCHandle gCHandle = (GCHandle)value;
         Stream result = (Stream)gCHandle.Target;
         return result;
+    }
+
+    public static unsafe CAccesVM* gpclAccesVM;
+
+    /// <summary>
+    /// A VM access without a VM yet: its error empty and its parameter list holding slot 0.
+    /// </summary>
+    public static unsafe CAccesVM* AccesVM_Ctor(CAccesVM* t)
+    {
+        *(byte*)t = 0;
+        *(int*)((byte*)t + 4) = 0;
+        *(int*)((byte*)t + 8) = 0;
+        CParamList_Ctor((CParamList*)((byte*)t + 148));
+        return t;
+    }
+
+    /// <summary>
+    /// Stops the VM and sets the leading byte, after which parameters are neither pushed nor read.
+    /// </summary>
+    public static unsafe void aja(CAccesVM* t)
+    {
+        IVMExterne_Term(ajj(t));
+        *(int*)((byte*)t + 4) = 0;
+        *(byte*)t = 1;
+    }
+
+    /// <summary>
+    /// Empties the parameter list for the next call; slot 0, the return value, stays.
+    /// </summary>
+    public static unsafe void aji(CAccesVM* t)
+    {
+        *(int*)((byte*)t + 148 + 12) = 0;
+    }
+
+    public static unsafe void ajp(CAccesVM* t, int nContext, ulong qwIdObjet, uint dwIdCode, int nOptions)
+    {
+        IVMExterne_AppelMethode(ajj(t), nContext, qwIdObjet, dwIdCode, nOptions, (CParamList*)((byte*)t + 148), ajk(t));
+    }
+
+    public static unsafe IVMExterne* ajj(CAccesVM* t)
+    {
+        return (IVMExterne*)(*(int*)((byte*)t + 4));
+    }
+
+    public static unsafe CXError* ajk(CAccesVM* t)
+    {
+        return (CXError*)((byte*)t + 8);
     }
 
     public static unsafe void aeu(CParamList* t, object oVal, IVMExterne* piVM, CXError* pclError)
@@ -294,9 +504,10 @@ namespace WL
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public static bool bInitDone()
+        public static unsafe bool bInitDone()
         {
-            bool result = false;
+            // The VM runs once InitVM has started it, until TermVM stops it (aja clears it).
+            bool result = Module1.gpclAccesVM != null && Module1.ajj(Module1.gpclAccesVM) != null;
             return result;
         }
 
@@ -342,24 +553,56 @@ namespace WL
 
         public static unsafe void AddParam(object oVal)
         {
-            Module1.adi(Module1.gpclAccesVM, oVal);
+            Module1.PushParameter(Module1.gpclAccesVM, oVal);
         }
 
         public static unsafe object pGetParam(int nIndice)
         {
-            object result = Module1.adj(Module1.gpclAccesVM, nIndice);
+            object result = Module1.GetParameter(Module1.gpclAccesVM, nIndice);
             return result;
         }
 
         public static unsafe object pGetReturnedValue()
         {
-            object result = Module1.adk(Module1.gpclAccesVM);
+            object result = Module1.ReadParameter(Module1.gpclAccesVM);
             return result;
         }
 
         /// <summary>
         /// Uses context 0, as the other static overloads below do.
         /// </summary>
+        public unsafe void AlloueInstance(int nContext, string psClasse)
+        {
+            m_nContext = nContext;
+            m_pClassInstance = Module1.IVMExterne_AlloueInstance(Module1.ajj(Module1.gpclAccesVM), nContext, psClasse);
+        }
+
+        /// <summary>
+        /// Reads a static member of a class of the VM into the return value (pGetReturnedValue).
+        /// </summary>
+        public static unsafe void GetMembreStatique(int nContext, string sClasse, string sMembre)
+        {
+            Module1.IVMExterne_GetMembre(Module1.ajj(Module1.gpclAccesVM), nContext, sClasse, sMembre, 0, (CParamList*)((byte*)Module1.gpclAccesVM + 148));
+        }
+
+        /// <summary>
+        /// Sets a static member of a class of the VM to the first parameter (AddParam).
+        /// </summary>
+        public static unsafe void SetMembreStatique(int nContext, string sClasse, string sMembre)
+        {
+            Module1.IVMExterne_SetMembre(Module1.ajj(Module1.gpclAccesVM), nContext, sClasse, sMembre, 0, (CParamList*)((byte*)Module1.gpclAccesVM + 148));
+        }
+
+        public static unsafe void GetVariableCollection(int nContext, string sClasse, string sMembre)
+        {
+            Module1.IVMExterne_GetMembre(Module1.ajj(Module1.gpclAccesVM), nContext, sClasse, sMembre, 1, (CParamList*)((byte*)Module1.gpclAccesVM + 148));
+        }
+
+        public static unsafe void SetVariableCollection(int nContext, string sClasse, string sMembre)
+        {
+            Module1.IVMExterne_SetMembre(Module1.ajj(Module1.gpclAccesVM), nContext, sClasse, sMembre, 1, (CParamList*)((byte*)Module1.gpclAccesVM + 148));
+        }
+
         public void AlloueInstance(string psClasse)
         {
             AlloueInstance(0, psClasse);
@@ -401,6 +644,26 @@ namespace WL
             SetVariableCollection(0, sClasse, sMembre);
         }
 
+        private static int nInitWDL(string psVM, string psWDL, int nFlags, int nLanguage)
+        {
+            return nRunWDL(psVM, psWDL, nFlags, nLanguage, null);
+        }
+
+        /// <summary>
+        /// Starts the VM on the library (and the project, when psWDP is given), handing it the calling
+        /// assembly's path; 1 when it started, 0 when it could not.
+        /// </summary>
+        private static unsafe int nRunWDL(string psVM, string psWDL, int nFlags, int nLanguage, string psWDP)
+        {
+            CTString clstrPath;
+            *(int*)&clstrPath = 0;
+            _GetAssemblyPath(Assembly.GetCallingAssembly(), &clstrPath);
+            Module1.gpclAccesVM = Module1.AccesVM_Ctor((CAccesVM*)Module1.@new(164u));
+            *(int*)((byte*)Module1.gpclAccesVM + 4) = (int)Module1.IVMExterne_Init(psVM, psWDL, psWDP, Module1.CTString_GetSTR(&clstrPath), nFlags, nLanguage, Module1.ajk(Module1.gpclAccesVM));
+            Module1.CTString_Dtor(&clstrPath);
+            return (Module1.ajj(Module1.gpclAccesVM) != null) ? 1 : 0;
+        }
+
         /// <summary>
         /// Passes the assembly's file location into the native string through adw. For an assembly
         /// loaded from bytes, Location is empty.
@@ -409,7 +672,7 @@ namespace WL
         {
             string psCS = null;
             psCS = pCallingAssembly.Location;
-            Module1.adw(clstrPath, psCS);
+            Module1.CTString_CopyString(clstrPath, psCS);
         }
 
         public void __dtor()
