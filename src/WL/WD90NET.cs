@@ -247,6 +247,11 @@ internal partial class Module1
         }
         try
         {
+            // An enum travels as its number (aeb goes by its type code).
+            if (pgcTypeVoulu.IsEnum)
+            {
+                return Enum.ToObject(pgcTypeVoulu, result);
+            }
             return Convert.ChangeType(result, pgcTypeVoulu, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (Exception)
