@@ -402,6 +402,7 @@ internal partial class Module1 {
     System.Int32 nIndice, nNbVar = *(int*)((byte*)pstMethode + 4);
     CSLevel* pclPile = (CSLevel*)*(int*)((byte*)pstMethode + 8);
     System.Type[] gcTabTypes = new System.Type[nNbVar];
+    string sNom = PtrToString((sbyte*)*(int*)pstMethode);
     Object gcValeurTmp = null;
 
     for (nIndice = 0; nIndice < nNbVar; nIndice++) {
@@ -410,7 +411,7 @@ internal partial class Module1 {
     }
     foreach (System.Reflection.MethodInfo gcrMethod in TypeGetMethods(t)) {
       System.Reflection.ParameterInfo[] gcTabParam = gcrMethod.GetParameters();
-      if (gcrMethod.Name != PtrToString((sbyte*)*(int*)pstMethode) || gcTabParam.Length != nNbVar) continue;
+      if (gcrMethod.Name != sNom || gcTabParam.Length != nNbVar) continue;
       for (nIndice = 0; nIndice < nNbVar && gcTabParam[nIndice].ParameterType == gcTabTypes[nIndice]; nIndice++) ;
       if (nIndice == nNbVar) return gcrMethod;
     }
@@ -421,8 +422,10 @@ internal partial class Module1 {
   /// The first method of the name in pstMethode, case ignored, with as many parameters as values.
   /// </summary>
   public static unsafe System.Reflection.MethodInfo acj(CDotNetType* t, System.Object gcrObj, STMethodeDotNet *pstMethode, STOperationDotNet *pstOperation) {
+    string sNom = PtrToString((sbyte*)*(int*)pstMethode);
+
     foreach (System.Reflection.MethodInfo gcrMethod in TypeGetMethods(t)) {
-      if (string.Equals(gcrMethod.Name, PtrToString((sbyte*)*(int*)pstMethode), StringComparison.OrdinalIgnoreCase)
+      if (string.Equals(gcrMethod.Name, sNom, StringComparison.OrdinalIgnoreCase)
           && gcrMethod.GetParameters().Length == *(int*)((byte*)pstMethode + 4)) return gcrMethod;
     }
     return null;
