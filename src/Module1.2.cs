@@ -70,7 +70,7 @@ internal partial class Module1 {
       pszResult = (sbyte*)iResult.ToPointer();
       CTString_Set((CTString*)((byte*)t + 8), pszResult); // construction CTString
       iResult = new IntPtr(pszResult);
-      // The global buffer is freed right after bvi builds the cached string from it, so the cache
+      // The global buffer is freed right after CTString_Set builds the cached string from it, so the cache
       // must hold its own copy and not the pointer.
       System.Runtime.InteropServices.Marshal.FreeHGlobal(iResult);
       // désallocation interne

@@ -573,9 +573,6 @@ namespace WL
             return result;
         }
 
-        /// <summary>
-        /// Uses context 0, as the other static overloads below do.
-        /// </summary>
         public unsafe void AlloueInstance(int nContext, string psClasse)
         {
             m_nContext = nContext;
@@ -608,6 +605,9 @@ namespace WL
             Module1.IVMExterne_SetMembre(Module1.ajj(Module1.gpclAccesVM), nContext, sClasse, sMembre, 1, (CParamList*)((byte*)Module1.gpclAccesVM + 148));
         }
 
+        /// <summary>
+        /// Uses context 0, as the other static overloads below do.
+        /// </summary>
         public void AlloueInstance(string psClasse)
         {
             AlloueInstance(0, psClasse);
@@ -670,7 +670,7 @@ namespace WL
         }
 
         /// <summary>
-        /// Passes the assembly's file location into the native string through adw. For an assembly
+        /// Passes the assembly's file location into the native string through CTString_CopyString. For an assembly
         /// loaded from bytes, Location is empty.
         /// </summary>
         private static unsafe void _GetAssemblyPath(Assembly pCallingAssembly, CTString* clstrPath)
