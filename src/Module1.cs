@@ -499,11 +499,13 @@ internal partial class Module1
 
 	public unsafe static IDotNetAssembly* Loader_FindAssembly(CDotNetLoader* phsThis, sbyte* pszFileName)
 	{
+		string text = new string(pszFileName);
 		for (int i = 0; i < Loader_GetAssemblyCount(phsThis); i++)
 		{
-			if (string.Compare(new string(Assembly_GetName(*Load_GetAssembly((ah*)((nint)phsThis + 4), i))), new string(pszFileName), System.StringComparison.OrdinalIgnoreCase) == 0)
+			IDotNetAssembly* ptr = Loader_GetAssembly(phsThis, i);
+			if (string.Compare(new string(Assembly_GetName((CDotNetAssembly*)ptr)), text, System.StringComparison.OrdinalIgnoreCase) == 0)
 			{
-				return Loader_GetAssembly(phsThis, i);
+				return ptr;
 			}
 		}
 		return null;
