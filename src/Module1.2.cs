@@ -494,8 +494,10 @@ internal partial class Module1 {
     System.Reflection.PropertyInfo  gcrProperty = null;
 
     gcrProperty = TypeRootGet((al*)((byte*)t + 4)).GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)[nNumeroMembre];
-    // Unlike the field setter, a null conversion result is passed on to SetValue.
+    // Unlike the field setter, a VM value with no value is passed on to SetValue as null; one that
+    // can't be converted is refused with 0 and the property is left unchanged.
     iValeur = acy(pclPile, gcrProperty.PropertyType, pstOperation);
+    if (iValeur == null && aij(pclPile) != 0) return 0;
 
     if (null != gcrObj) {
         gcrProperty.SetValue(gcrObj, iValeur, null);
@@ -575,9 +577,11 @@ internal partial class Module1 {
         gcrField = TypeRootGet((al*)((byte*)t + 4)).GetField(new string(pszNomMembre), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
     }
 
-    // Fields take precedence over properties with the same name; 0 means neither was found.
+    // Fields take precedence over properties with the same name; 0 means neither was found, or the
+    // value can't be converted to the member's type.
     if (gcrField != null) {
         iValeur = acy(pclPile, gcrField.FieldType, pstOperation);
+        if (iValeur == null && aij(pclPile) != 0) return 0;
         if (null != gcrObj) {
             gcrField.SetValue(gcrObj, iValeur);
            } else {
@@ -593,6 +597,7 @@ internal partial class Module1 {
         if (gcrProperty != null) {
 
             iValeur = acy(pclPile, gcrProperty.PropertyType, pstOperation);
+            if (iValeur == null && aij(pclPile) != 0) return 0;
             if (null != gcrObj) {
                 gcrProperty.SetValue(gcrObj, iValeur, null);
             } else {

@@ -112,6 +112,7 @@ public unsafe class ValuesAndCallsTests
 		Host.Set(pclValue, 7);
 		Assert.Equal("7", Module1.aee(8, typeof(string), pclValue, null, null));
 		Assert.Equal(7.0, Module1.aee(8, typeof(double).MakeByRefType(), pclValue, null, null));
+		Assert.Equal(7L, Module1.aee(8, typeof(long?), pclValue, null, null));
 		Assert.Equal((DayOfWeek)7, Module1.aee(8, typeof(DayOfWeek), pclValue, null, null));
 		// A VM array of 2 x 3 ints into a .NET long[2, 3], dimension 0 varying fastest on both sides.
 		int* pnLengths = stackalloc int[] { 2, 3 };
@@ -141,7 +142,15 @@ public unsafe class ValuesAndCallsTests
 		Assert.Null(Module1.aee(16, typeof(int), pclValue, null, null));
 		Sample sample = new Sample(1, "one");
 		Assert.Equal(0, Module1.SetFieldByIndex(t, sample, Field("Number"), pclValue, 0, null, op));
-		Assert.Equal(1, sample.Number);
+		Sample.Count = 4;
+		Assert.Equal(0, Module1.SetPropertyByIndex(t, null, Property("Count"), pclValue, 0, null, op));
+		Assert.Equal(0, Module1.SetMemberByName(t, sample, Host.Ansi("Number"), pclValue, 0, null, op));
+		Assert.Equal(0, Module1.SetMemberByName(t, null, Host.Ansi("Count"), pclValue, 0, null, op));
+		Assert.Equal((1, 4), (sample.Number, Sample.Count));
+		// A VM value with no value still sets a property or member to null.
+		Host.Set(pclValue, null);
+		Assert.Equal(1, Module1.SetPropertyByIndex(t, sample, Property("Text"), pclValue, 0, null, op));
+		Assert.Null(sample.Text);
 		Assert.Null(Module1.CreateInstance(t, Constructor(true), Host.Stack("abc", "x"), 2, op));
 	}
 

@@ -166,9 +166,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Reads the VM value of type eType as an object of the wanted type (a by-ref type stands for its
-    /// element type), converting numbers and text where the types differ. Null for no value, an
-    /// unknown code or a value that can't be converted.
+    /// Reads the VM value of type eType as an object of the wanted type (a by-ref or nullable type
+    /// stands for its element type), converting numbers and text where the types differ. Null for no
+    /// value, an unknown code or a value that can't be converted.
     /// </summary>
     public static unsafe object aee(ushort eType, Type pgcTypeVoulu, void* pValue, IVMExterne* piVM, CXError* pclError)
     {
@@ -240,6 +240,10 @@ internal partial class Module1
         if (null != pgcTypeVoulu && pgcTypeVoulu.IsByRef)
         {
             pgcTypeVoulu = pgcTypeVoulu.GetElementType();
+        }
+        if (null != pgcTypeVoulu)
+        {
+            pgcTypeVoulu = Nullable.GetUnderlyingType(pgcTypeVoulu) ?? pgcTypeVoulu;
         }
         if (null == result || null == pgcTypeVoulu || pgcTypeVoulu.IsInstanceOfType(result))
         {
