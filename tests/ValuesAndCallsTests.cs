@@ -147,7 +147,7 @@ public unsafe class ValuesAndCallsTests
 		Assert.Equal(0, Module1.SetMemberByName(t, sample, Host.Ansi("Number"), pclValue, 0, null, op));
 		Assert.Equal(0, Module1.SetMemberByName(t, null, Host.Ansi("Count"), pclValue, 0, null, op));
 		Assert.Equal((1, 4), (sample.Number, Sample.Count));
-		// A VM value with no value still sets a property or member to null.
+		// A VM value with no value still sets a property to null.
 		Host.Set(pclValue, null);
 		Assert.Equal(1, Module1.SetPropertyByIndex(t, sample, Property("Text"), pclValue, 0, null, op));
 		Assert.Null(sample.Text);
