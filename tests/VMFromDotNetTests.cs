@@ -2,7 +2,7 @@ using System.IO;
 using WL;
 using Xunit;
 
-// Jobs 14, 15, 16: a .NET program starts the VM, calls WL code and reads WL members through CClasseWDL.
+// A .NET program starts the VM, calls WL code and reads WL members through CClasseWDL.
 public class VMFromDotNetTests
 {
 	private static string NewFile()

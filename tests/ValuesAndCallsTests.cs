@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
-// Jobs 7, 8, 9, 12, 13: values and calls between the VM and .NET, and the rules they rest on.
+// Values and calls between the VM and .NET, and the rules they rest on.
 public unsafe class ValuesAndCallsTests
 {
 	const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
