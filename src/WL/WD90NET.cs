@@ -18,9 +18,8 @@ internal partial class Module1
     /// </summary>
     public static Type aec(ushort eType)
     {
-        int num = (int)eType;
         Type result;
-        switch (num)
+        switch (eType)
         {
             case 1:
                 result = typeof(bool);
@@ -266,8 +265,7 @@ internal partial class Module1
 
     public static unsafe sbyte* aef(CDotNetStream* t)
     {
-        sbyte* result = Module1.CTString_GetSTR((CTString*)((byte*)t + 16));
-        return result;
+        return Module1.CTString_GetSTR((CTString*)((byte*)t + 16));
     }
 
     public static unsafe void aeg(CDotNetStream* t)
@@ -276,46 +274,37 @@ internal partial class Module1
 
     public static unsafe int aek(CDotNetStream* t, void* pBuffer, uint dwSize, uint* pdwRead)
     {
-        byte[] array = null;
-        int num;
-        byte[] length = new byte[(int)dwSize];
-        length.Initialize();
-        array = length;
+        byte[] array = new byte[(int)dwSize];
+        int nRead;
         // The stream lives behind the GCHandle stored at offset 12 of the native stream object.
-        // Read may return fewer bytes than dwSize, so only num bytes are copied out and reported
+        // Read may return fewer bytes than dwSize, so only nRead bytes are copied out and reported
         // through pdwRead. A null pdwRead just skips the report.
-        num = aet((bs*)((byte*)t + 12)).Read(array, 0, (int)dwSize);
+        nRead = aet((bs*)((byte*)t + 12)).Read(array, 0, (int)dwSize);
         if (null != pdwRead)
         {
-            *pdwRead = (uint)num;
+            *pdwRead = (uint)nRead;
         }
-        IntPtr ptr = new IntPtr(pBuffer);
-        System.Runtime.InteropServices.Marshal.Copy(array, 0, ptr, num);
+        System.Runtime.InteropServices.Marshal.Copy(array, 0, new IntPtr(pBuffer), nRead);
         // Always returns 1. Read failures surface as .NET exceptions rather than as a return code.
-        int result = 1;
-        return result;
+        return 1;
     }
 
     public static unsafe int ael(CDotNetStream* t, long oOffset, int eMethod)
     {
         // The native seek method code maps 0, 1 and 2 to Begin, Current and End. Any other value
         // seeks from Begin.
-        SeekOrigin seekOrigin = aep(eMethod);
-        aet((bs*)((byte*)t + 12)).Seek(oOffset, seekOrigin);
-        int result = 1;
-        return result;
+        aet((bs*)((byte*)t + 12)).Seek(oOffset, aep(eMethod));
+        return 1;
     }
 
     public static unsafe long aem(CDotNetStream* t)
     {
-        long result = aet((bs*)((byte*)t + 12)).Position;
-        return result;
+        return aet((bs*)((byte*)t + 12)).Position;
     }
 
     public static unsafe long aen(CDotNetStream* t)
     {
-        long result = aet((bs*)((byte*)t + 12)).Length;
-        return result;
+        return aet((bs*)((byte*)t + 12)).Length;
     }
 
     /// <summary>
@@ -323,8 +312,7 @@ internal partial class Module1
     /// </summary>
     public static unsafe long aeo(CDotNetStream* t)
     {
-        long result = aet((bs*)((byte*)t + 12)).Length;
-        return result;
+        return aet((bs*)((byte*)t + 12)).Length;
     }
 
     public static SeekOrigin aep(int eMethod)
@@ -398,8 +386,7 @@ internal partial class Module1
     {
         IntPtr value = new IntPtr(*(int*)t);
         GCHandle gCHandle = (GCHandle)value;
-        Stream result = (Stream)gCHandle.Target;
-        return result;
+        return (Stream)gCHandle.Target;
     }
 
     public static unsafe CAccesVM* gpclAccesVM;
@@ -456,12 +443,12 @@ internal partial class Module1
         // counted from the base pointer at offset 4. aod runs first, so this slot index is the one
         // read after that call. For example, with index 2 the slot starts at base + 48 and its int
         // field sits at base + 68.
-        void* lvar_0_0 = (void*)(*(int*)((byte*)t + 4) + *(int*)((byte*)t + 12) * 24);
-        int* ptr = (int*)(*(int*)((byte*)t + 4) + *(int*)((byte*)t + 12) * 24 + 20);
+        void* pValue = (void*)(*(int*)((byte*)t + 4) + *(int*)((byte*)t + 12) * 24);
+        int* pnInfo = (int*)(*(int*)((byte*)t + 4) + *(int*)((byte*)t + 12) * 24 + 20);
         // aed fills the slot and returns the type code. That code is then stored back into the
         // same slot with aoe, so the slot's contents and its recorded type come from one
         // conversion.
-        ushort ucType = aed(oVal, piVM, pclError, lvar_0_0, ptr);
+        ushort ucType = aed(oVal, piVM, pclError, pValue, pnInfo);
         aoe((CSLevel*)(*(int*)((byte*)t + 4) + *(int*)((byte*)t + 12) * 24), ucType);
     }
 
@@ -470,18 +457,14 @@ internal partial class Module1
         // Parameter slots begin one past slot 0, which pGetParam's return-value read (aew) takes
         // from the base itself. With nIndice 0 the read is at base + 24, and with nIndice 2 it is
         // at base + 72. No bounds check is made against the list's count.
-        ushort num = aij((CSLevel*)(*(int*)((byte*)t + 4) + (nIndice + 1) * 24));
-        Type type = aec(num);
-        object result = aee(num, type, (void*)(*(int*)((byte*)t + 4) + (nIndice + 1) * 24), piVM, pclError);
-        return result;
+        ushort eType = aij((CSLevel*)(*(int*)((byte*)t + 4) + (nIndice + 1) * 24));
+        return aee(eType, aec(eType), (void*)(*(int*)((byte*)t + 4) + (nIndice + 1) * 24), piVM, pclError);
     }
 
     public static unsafe object aew(CParamList* t, IVMExterne* piVM, CXError* pclError)
     {
-        ushort num = aij((CSLevel*)(*(int*)((byte*)t + 4)));
-        Type type = aec(num);
-        object result = aee(num, type, (void*)(*(int*)((byte*)t + 4)), piVM, pclError);
-        return result;
+        ushort eType = aij((CSLevel*)(*(int*)((byte*)t + 4)));
+        return aee(eType, aec(eType), (void*)(*(int*)((byte*)t + 4)), piVM, pclError);
     }
 }
 
@@ -516,8 +499,7 @@ namespace WL
         public static unsafe bool bInitDone()
         {
             // The VM runs once InitVM has started it, until TermVM stops it (aja clears it).
-            bool result = Module1.gpclAccesVM != null && Module1.ajj(Module1.gpclAccesVM) != null;
-            return result;
+            return Module1.gpclAccesVM != null && Module1.ajj(Module1.gpclAccesVM) != null;
         }
 
         public static void InitVM(string psVM, string psWDL, int nFlags, int nLanguage)
@@ -567,14 +549,12 @@ namespace WL
 
         public static unsafe object pGetParam(int nIndice)
         {
-            object result = Module1.GetParameter(Module1.gpclAccesVM, nIndice);
-            return result;
+            return Module1.GetParameter(Module1.gpclAccesVM, nIndice);
         }
 
         public static unsafe object pGetReturnedValue()
         {
-            object result = Module1.ReadParameter(Module1.gpclAccesVM);
-            return result;
+            return Module1.ReadParameter(Module1.gpclAccesVM);
         }
 
         public unsafe void AlloueInstance(int nContext, string psClasse)
@@ -619,8 +599,7 @@ namespace WL
 
         public int nGetInstance()
         {
-            int result = m_pClassInstance;
-            return result;
+            return m_pClassInstance;
         }
 
         public static unsafe void AppelMethodeStatique(int nContext, ulong qwIdObjet, uint dwIdCode, int nOptions)
