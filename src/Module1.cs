@@ -42,11 +42,7 @@ internal partial class Module1
 		// empty. The plain name at offset 16 is filled elsewhere.
 		if (CTString_IsEmpty((CTString*)((nint)phsThis + 12)) != 0)
 		{
-			System.Reflection.Assembly assembly = null;
-			string text = null;
-			assembly = Get_MP((f*)((nint)phsThis + 4));
-			text = assembly.FullName;
-			CTString_CopyString((CTString*)((nint)phsThis + 12), text);
+			CTString_CopyString((CTString*)((nint)phsThis + 12), Get_MP((f*)((nint)phsThis + 4)).FullName);
 		}
 		return CTString_GetSTR((CTString*)((nint)phsThis + 12));
 	}
@@ -365,11 +361,11 @@ internal partial class Module1
 	{
 		for (int i = 0; i < CTableauDeBuffer_GetLength((CTableauDeBuffer*)((nint)phsThis + 4)); i++)
 		{
-			CDotNetFinder.CAssemblyInfo* phsThis2 = *Finder_GetAssemblyInfo((s*)((nint)phsThis + 4), i);
+			CDotNetFinder.CAssemblyInfo* info = *Finder_GetAssemblyInfo((s*)((nint)phsThis + 4), i);
 			// Null slots are skipped, so a table holding empty entries can still be terminated.
-			if (phsThis2 != null)
+			if (info != null)
 			{
-				AssemblyInfo_Delete(phsThis2, 1u);
+				AssemblyInfo_Delete(info, 1u);
 			}
 		}
 		CTableauDeBuffer_FreeAll((CTableauDeBuffer*)((nint)phsThis + 4));
@@ -395,10 +391,8 @@ internal partial class Module1
 
 	public unsafe static int Finder_FindDir(CDotNetFinder* phsThis, sbyte* pszDir)
 	{
-		string dir = null;
 		// The ANSI directory text is converted to a managed string before the search.
-		dir = PtrToString(pszDir);
-		Finder_Find(phsThis, dir, false);
+		Finder_Find(phsThis, PtrToString(pszDir), false);
 		return 1;
 	}
 
