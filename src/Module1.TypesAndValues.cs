@@ -222,14 +222,12 @@ internal partial class Module1 {
   }
 
   public static unsafe int PropertyCanRead(CDotNetProperty* t) {
-    bool iresult = PropertyRootGet((ay*)((byte*)t + 4)).CanRead;
     // Booleans cross the boundary as 1 or 0 because the native side expects an int flag.
-    return iresult == true ? 1 : 0;
+    return PropertyRootGet((ay*)((byte*)t + 4)).CanRead ? 1 : 0;
   }
 
   public static unsafe int PropertyCanWrite(CDotNetProperty* t) {
-    bool iresult = PropertyRootGet((ay*)((byte*)t + 4)).CanWrite;
-    return iresult == true ? 1 : 0;
+    return PropertyRootGet((ay*)((byte*)t + 4)).CanWrite ? 1 : 0;
   }
 
 //////////////////////////
@@ -366,14 +364,13 @@ internal partial class Module1 {
   }
 
   public static unsafe System.Int32 TypeIsPublic(CDotNetType* t) {
-    return TypeRootGet((al*)((byte*)t + 4)).IsPublic == true ? 1 : 0;
+    return TypeRootGet((al*)((byte*)t + 4)).IsPublic ? 1 : 0;
   }
 
   public static unsafe System.Int32 CallStaticMethod(CDotNetType* t, System.Int32 nNumeroMethode, CSLevel *pclPile, System.Int32 nNbParamPile, System.Int32 bValeurRetour,
                                                                                                     STOperationDotNet *pstOperation) {
     // A null target object makes acf treat the call as static.
-    System.Int32 iResult = acf(t, null, nNumeroMethode, pclPile, nNbParamPile, bValeurRetour, pstOperation);
-    return iResult;
+    return acf(t, null, nNumeroMethode, pclPile, nNbParamPile, bValeurRetour, pstOperation);
   }
 
   public static unsafe System.Int32 acf(CDotNetType* t, System.Object gcrObj, System.Int32 nNumeroMethode, CSLevel *pclPile, System.Int32 nNbParamPile, System.Int32 bValeurRetour, STOperationDotNet *pstOperation) {
@@ -466,7 +463,6 @@ internal partial class Module1 {
     System.Reflection.FieldInfo  gcrField = null;
     System.Type gcrType = null;
 
-    iValeur = null;
     gcrField = TypeRootGet((al*)((byte*)t + 4)).GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)[nNumeroMembre];
     gcrType = gcrField.FieldType;
     iValeur = acy(pclPile, gcrType, pstOperation);
@@ -484,8 +480,7 @@ internal partial class Module1 {
   }
 
   public static unsafe System.Int32 SetStaticFieldByIndex(CDotNetType* t, System.Int32 nNumeroMembre, CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
-    System.Int32 iResult = SetFieldByIndex(t, null, nNumeroMembre, pclPile,nDimension,pnTabDimension,pstOperation);
-    return iResult;
+    return SetFieldByIndex(t, null, nNumeroMembre, pclPile,nDimension,pnTabDimension,pstOperation);
   }
 
   public static unsafe System.Int32 SetPropertyByIndex(CDotNetType* t, System.Object gcrObj, System.Int32 nNumeroMembre ,CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
@@ -508,8 +503,7 @@ internal partial class Module1 {
   }
 
   public static unsafe System.Int32 SetStaticPropertyByIndex(CDotNetType* t, System.Int32 nNumeroMembre, CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
-    System.Int32 iResult = SetPropertyByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
-    return iResult;
+    return SetPropertyByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
   }
 
   public static unsafe System.Int32 GetFieldByIndex(CDotNetType* t, System.Object gcrObj, System.Int32 nNumeroMembre ,CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
@@ -518,8 +512,6 @@ internal partial class Module1 {
     System.Reflection.FieldInfo[] gcTabFields = null;
     ushort wTypeBase;
 
-    gcrField = null;
-    iValeur = null;
     gcTabFields = TypeRootGet((al*)((byte*)t + 4)).GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
     gcrField = gcTabFields[nNumeroMembre];
     iValeur = gcrField.GetValue(gcrObj); // lecture de la valeur
@@ -531,8 +523,7 @@ internal partial class Module1 {
   }
 
   public static unsafe System.Int32 GetStaticFieldByIndex(CDotNetType* t, System.Int32 nNumeroMembre, CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
-    System.Int32 iResult = GetFieldByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
-    return iResult;
+    return GetFieldByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
   }
 
   public static unsafe System.Int32 GetPropertyByIndex(CDotNetType* t, System.Object gcrObj, System.Int32 nNumeroMembre ,CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
@@ -541,8 +532,6 @@ internal partial class Module1 {
     System.Reflection.PropertyInfo[] gcTabProperty = null;
     ushort wTypeBase;
 
-    gcrProperty = null;
-    iValeur = null;
     gcTabProperty = TypeRootGet((al*)((byte*)t + 4)).GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
     gcrProperty = gcTabProperty[nNumeroMembre];
     iValeur = gcrProperty.GetValue(gcrObj, null); // lecture de la valeur
@@ -555,8 +544,7 @@ internal partial class Module1 {
   }
 
   public static unsafe System.Int32 GetStaticPropertyByIndex(CDotNetType* t, System.Int32 nNumeroMembre, CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
-    System.Int32 iResult = GetPropertyByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
-    return iResult;
+    return GetPropertyByIndex(t, null, nNumeroMembre, pclPile, nDimension, pnTabDimension, pstOperation);
   }
 
   public static unsafe System.Int32 SetMemberByName(CDotNetType* t, System.Object gcrObj, sbyte *pszNomMembre, CSLevel *pclPile, System.Int32 nDimension, System.Int32 *pnTabDimension, STOperationDotNet *pstOperation) {
@@ -564,9 +552,6 @@ internal partial class Module1 {
     System.Reflection.FieldInfo gcrField = null;
     System.Reflection.PropertyInfo gcrProperty = null;
 
-    gcrField = null;
-    gcrProperty = null;
-    iValeur = null;
     try {
         // An exact-case lookup is tried first, and the case-insensitive lookup runs only if it
         // throws, as with ambiguous matches; a plain miss returns null without trying the other
@@ -613,8 +598,6 @@ internal partial class Module1 {
     Object[] gcTabObj = null;
     Object gcValeurTmp = null;
 
-    gcValeurTmp = null;
-
     // The argument array always has nNbVar entries; a null entry from a conversion aborts the
     // whole array with null.
     gcTabObj = new object[nNbVar];
@@ -623,13 +606,13 @@ internal partial class Module1 {
             // Stack entries are 24 bytes and the arguments sit below pclPile, first argument
             // deepest; with nNbVar 3, argument 0 is read at pclPile - 72 and argument 2 at pclPile
             // - 24.
-            gcValeurTmp = GetValueFromStack((CSLevel*)((byte*)pclPile - (nNbVar-nIndice-1+1) * 24),gcTabTypes[nIndice].ParameterType,pstOperation);
+            gcValeurTmp = GetValueFromStack((CSLevel*)((byte*)pclPile - (nNbVar-nIndice) * 24),gcTabTypes[nIndice].ParameterType,pstOperation);
             if (gcValeurTmp == null) return null;
             gcTabObj[nIndice] = gcValeurTmp;
         }
     } else {
         for(nIndice=0;nIndice < nNbVar;nIndice++) {
-            gcValeurTmp = GetValueFromStack((CSLevel*)((byte*)pclPile - (nNbVar-nIndice-1+1) * 24),null,pstOperation);
+            gcValeurTmp = GetValueFromStack((CSLevel*)((byte*)pclPile - (nNbVar-nIndice) * 24),null,pstOperation);
             if (gcValeurTmp == null) return null;
             gcTabObj[nIndice] = gcValeurTmp;
         }
